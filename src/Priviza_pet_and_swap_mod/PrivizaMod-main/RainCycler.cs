@@ -508,7 +508,7 @@ namespace RainCycler
         }
 
         // The slot's Heresy skill, or null when the slot is not held by one.
-        private static SkillDef HeresyDef(CharacterBody body, GenericSkill skill)
+        internal static SkillDef HeresyDef(CharacterBody body, GenericSkill skill)
         {
             if (!body || !skill || IsHeretic(body)) return null;
             EnsureBody(body);
