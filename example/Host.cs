@@ -426,7 +426,7 @@ namespace RainCycler.Example
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) return;
             string arg = words.Length > 1 ? words[1] : null;
-            float number = words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 0f;
+            float number = words.Length > 2 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float parsed) ? parsed : 0f;
             switch (words[0].ToLowerInvariant())
             {
                 case "stage": SceneManager.LoadScene(arg); break;
