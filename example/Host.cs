@@ -514,6 +514,10 @@ namespace RainCycler.Example
                 List<string> bones = new List<string>();
                 foreach (DynamicBone bone in model.GetComponentsInChildren<DynamicBone>(true)) bones.Add(bone.m_Root ? bone.m_Root.name : "?");
                 Console.WriteLine("  floppy bones: " + (bones.Count > 0 ? string.Join(", ", bones) : "none"));
+                List<string> particles = new List<string>();
+                foreach (GameObject root in Engine.Roots)
+                    if (root && root.activeSelf && root.GetComponent<ParticleSystem>() && root.GetComponent<ParticleSystem>().isPlaying) particles.Add(root.name);
+                if (particles.Count > 0) Console.WriteLine("  particles: " + string.Join(", ", particles));
             }
             else Console.WriteLine("no survivor");
             if (Hud && Hud.skillIcons.Length > 0)
@@ -531,7 +535,9 @@ namespace RainCycler.Example
             {
                 Vector3[] corners = new Vector3[4];
                 rect.GetWorldCorners(corners);
-                line.Append(" [" + Number(corners[0].x) + "," + Number(corners[0].y) + " - " + Number(corners[2].x) + "," + Number(corners[2].y) + "]");
+                Vector3 min = Vector3.Min(Vector3.Min(corners[0], corners[1]), Vector3.Min(corners[2], corners[3]));
+                Vector3 max = Vector3.Max(Vector3.Max(corners[0], corners[1]), Vector3.Max(corners[2], corners[3]));
+                line.Append(" [" + Number(min.x) + "," + Number(min.y) + " - " + Number(max.x) + "," + Number(max.y) + "]");
             }
             Graphic graphic = transform.GetComponent<Graphic>();
             if (graphic && graphic.enabled)

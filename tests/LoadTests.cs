@@ -25,6 +25,10 @@ namespace RainCycler.Tests
             Assert.Contains("PrimaryKey = Alpha1", saved);
             Assert.True(Play.Said(host, "Item count patch installed on 2 methods"));
             Assert.True(Play.Said(host, "Skill use patch installed"));
+
+            host.Run("config Keys PrimaryKey Q");
+            Host again = new Host(folder);
+            Assert.Equal(UnityEngine.KeyCode.Q, again.Plugin.Config["Keys", "PrimaryKey"].BoxedValue);
         }
 
         [Fact]
