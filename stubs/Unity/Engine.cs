@@ -71,7 +71,6 @@ namespace UnityEngine
             Input.Clear();
             SceneManager.Reset();
             EventSystem.ClearAll();
-            Camera.main = null;
         }
 
         internal static void Report(Exception e)
@@ -89,24 +88,15 @@ namespace UnityEngine
 
     public static class Application
     {
-        private static string dataPathValue;
         private static string streamingAssetsPathValue;
 
-        public static bool isPlaying => true;
-        public static string dataPath { get { return dataPathValue ?? Path.Combine(Directory.GetCurrentDirectory(), "Risk of Rain 2_Data"); } set { dataPathValue = value; } }
-        public static string streamingAssetsPath { get { return streamingAssetsPathValue ?? Path.Combine(dataPath, "StreamingAssets"); } set { streamingAssetsPathValue = value; } }
+        public static string streamingAssetsPath { get { return streamingAssetsPathValue ?? Path.Combine(Directory.GetCurrentDirectory(), "Risk of Rain 2_Data", "StreamingAssets"); } set { streamingAssetsPathValue = value; } }
     }
 
     // prints as BepInEx's console shows Unity's log
     public static class Debug
     {
-        public static void Log(object message) => Write("Info", message);
-        public static void Log(object message, Object context) => Write("Info", message);
-        public static void LogFormat(string format, params object[] args) => Write("Info", string.Format(format, args));
-        public static void LogWarning(object message) => Write("Warning", message);
-        public static void LogWarning(object message, Object context) => Write("Warning", message);
         public static void LogError(object message) => Write("Error", message);
-        public static void LogError(object message, Object context) => Write("Error", message);
         public static void LogException(Exception exception) => Write("Error", exception);
         private static void Write(string level, object message) => Console.WriteLine("[" + level.PadRight(7) + ": Unity Log] " + message);
     }

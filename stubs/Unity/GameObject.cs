@@ -10,8 +10,6 @@ namespace UnityEngine
         internal Transform transformRef;
         internal bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, new Type[0]) { }
 
         public GameObject(string name, params Type[] components)
@@ -60,7 +58,7 @@ namespace UnityEngine
             HierarchyChanged(was);
         }
 
-        // runs Awake/OnEnable or OnDisable when the object's place in an active hierarchy changed
+        // runs Awake or stops coroutines when the object's place in an active hierarchy changed
         internal void HierarchyChanged(bool was)
         {
             bool now = activeInHierarchy;
@@ -167,8 +165,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public Component[] GetComponents(Type type) => components.FindAll(type.IsInstanceOfType).ToArray();
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -178,16 +174,12 @@ namespace UnityEngine
             return found.Count > 0 ? found[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
             Collect(includeInactive, found, false);
             return found.ToArray();
         }
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive)
         {

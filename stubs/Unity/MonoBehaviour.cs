@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal bool awoken;
         internal bool started;
-        internal bool live;         // OnEnable called and OnDisable not yet
         internal List<Coroutine> routines = new List<Coroutine>();
 
         public MonoBehaviour() => Engine.behaviours.Add(this);
@@ -28,21 +27,6 @@ namespace UnityEngine
             coroutine.Step();
             if (coroutine.done) routines.Remove(coroutine);
             return coroutine;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.done = true;
-            routines.Remove(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in routines.ToArray())
-            {
-                if (coroutine.routine == routine) StopCoroutine(coroutine);
-            }
         }
 
         public void StopAllCoroutines()
@@ -74,30 +58,15 @@ namespace UnityEngine
                 awoken = true;
                 Magic.Call(this, "Awake");
             }
-            SetLive(enabled && !destroyed && owner.activeInHierarchy);
         }
 
-        internal override void OnDeactivated()
-        {
-            SetLive(false);
-            StopAllCoroutines();
-        }
-
-        internal override void EnabledChanged() => SetLive(enabled && awoken && !destroyed && owner.activeInHierarchy);
-
-        private void SetLive(bool value)
-        {
-            if (live == value) return;
-            live = value;
-            Magic.Call(this, value ? "OnEnable" : "OnDisable");
-        }
+        internal override void OnDeactivated() => StopAllCoroutines();
 
         internal override void ResetCopy(GameObject newOwner)
         {
             base.ResetCopy(newOwner);
             awoken = false;
             started = false;
-            live = false;
             routines = new List<Coroutine>();
             Engine.behaviours.Add(this);
         }
@@ -106,7 +75,6 @@ namespace UnityEngine
         {
             if (destroyed || dying) return;
             dying = true;
-            SetLive(false);
             if (awoken) Magic.Call(this, "OnDestroy");
             StopAllCoroutines();
             Engine.behaviours.Remove(this);
@@ -114,78 +82,46 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
-        internal readonly IEnumerator routine;
+        private readonly IEnumerator routine;
         internal readonly int startFrame;
         internal bool done;
-        private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private double resumeAt = double.NegativeInfinity;
-        private Coroutine waitingFor;
 
         internal Coroutine(IEnumerator routine)
         {
             this.routine = routine;
             startFrame = Time.frameCount;
-            stack.Push(routine);
         }
 
-        internal bool Ready => waitingFor != null ? waitingFor.done : Time.now + Engine.TimeEpsilon >= resumeAt;
+        internal bool Ready => Time.now + Engine.TimeEpsilon >= resumeAt;
 
-        // runs up to the next yield; nested enumerators run inside, a yielded coroutine is waited for
+        // runs up to the next yield
         internal void Step()
         {
-            waitingFor = null;
             resumeAt = double.NegativeInfinity;
-            while (!done)
+            bool more;
+            try
             {
-                IEnumerator top = stack.Peek();
-                bool more;
-                try
-                {
-                    more = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    done = true;
-                    Engine.Report(e);
-                    return;
-                }
-                if (done) return;
-                if (!more)
-                {
-                    stack.Pop();
-                    if (stack.Count == 0) done = true;
-                    continue;
-                }
-                object current = top.Current;
-                if (current is WaitForSeconds wait)
-                {
-                    resumeAt = Time.now + wait.seconds;
-                    return;
-                }
-                if (current is Coroutine other)
-                {
-                    if (other.done) continue;
-                    waitingFor = other;
-                    return;
-                }
-                if (current is IEnumerator nested)
-                {
-                    stack.Push(nested);
-                    continue;
-                }
+                more = routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                done = true;
+                Engine.Report(e);
                 return;
             }
+            if (done) return;
+            if (!more) done = true;
+            else if (routine.Current is WaitForSeconds wait) resumeAt = Time.now + wait.seconds;
         }
     }
 
@@ -198,18 +134,14 @@ namespace UnityEngine
         {
             MethodInfo method = Find(target.GetType(), name);
             if (method == null) return;
-            object result;
             try
             {
-                result = method.Invoke(target, null);
+                method.Invoke(target, null);
             }
             catch (TargetInvocationException e)
             {
                 Engine.Report(e.InnerException ?? e);
-                return;
             }
-            // an IEnumerator Start() runs as a coroutine
-            if (result is IEnumerator routine && target is MonoBehaviour behaviour) behaviour.StartCoroutine(routine);
         }
 
         private static MethodInfo Find(Type type, string name)
@@ -217,7 +149,7 @@ namespace UnityEngine
             if (!cache.TryGetValue(type, out Dictionary<string, MethodInfo> methods)) cache[type] = methods = new Dictionary<string, MethodInfo>();
             if (methods.TryGetValue(name, out MethodInfo found)) return found;
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 found = t.GetMethod(name, flags, null, Type.EmptyTypes, null);
                 if (found != null) break;

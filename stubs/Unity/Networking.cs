@@ -1,16 +1,9 @@
 // Stand-in for Unity's UnityEngine.Networking (UNet), for running Rain Cycler without the game.
 namespace UnityEngine.Networking
 {
-    // a single player game: this process is the server and its own client unless the host says otherwise
+    // a single player game: this process is the server unless the host says otherwise
     public static class NetworkServer
     {
         public static bool active { get; set; } = true;
     }
-
-    public static class NetworkClient
-    {
-        public static bool active { get; set; } = true;
-    }
-
-    public class NetworkBehaviour : MonoBehaviour { }
 }

@@ -29,7 +29,6 @@ namespace UnityEngine
         // components share their GameObject's name
         internal virtual Object NameHolder => this;
 
-        public int GetInstanceID() => instanceId;
         public override int GetHashCode() => instanceId;
 
         public override bool Equals(object other)
@@ -39,7 +38,6 @@ namespace UnityEngine
             return this == obj;
         }
 
-        public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
         private static bool IsNull(Object obj) => obj is null || obj.destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -53,16 +51,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object obj) => !IsNull(obj);
 
-        public static Object Instantiate(Object original) => Clone(original, null, true, false, Vector3.zero, Quaternion.identity);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, false, true, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Instantiate((Object)original, parent, instantiateInWorldSpace);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, Vector3.zero, Quaternion.identity);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
@@ -75,26 +65,6 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj)
         {
             if (CanDestroy(obj)) obj.DestroyNow();
-        }
-
-        // scenes here never unload their objects, so there is nothing to keep
-        public static void DontDestroyOnLoad(Object target) { }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] found = FindObjectsOfType<T>();
-            return found.Length > 0 ? found[0] : null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> found = new List<T>();
-            foreach (T obj in Resources.FindObjectsOfTypeAll<T>())
-            {
-                GameObject owner = obj as GameObject ?? (obj as Component)?.gameObject;
-                if (owner is null || owner.activeInHierarchy) found.Add(obj);
-            }
-            return found.ToArray();
         }
 
         private static bool CanDestroy(Object obj)
@@ -123,17 +93,10 @@ namespace UnityEngine
             return copy;
         }
 
-        private static Object Clone(Object original, Transform parent, bool worldStays, bool placed, Vector3 position, Quaternion rotation)
+        private static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source is null)
-            {
-                Object copy = original.CloneRaw();
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
-
+            GameObject source = original as GameObject ?? ((Component)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject root = CopyTree(source, map);
             root.name = source.name + "(Clone)";
@@ -142,18 +105,12 @@ namespace UnityEngine
                 if (copy is Component component) RemapFields(component, map);
             }
 
-            Transform from = source.transformRef;
             Transform to = root.transformRef;
             to.Attach(parent);
             if (placed)
             {
                 to.rotation = rotation;
                 to.position = position;
-            }
-            else if (worldStays)
-            {
-                to.rotation = from.rotation;
-                to.position = from.position;
             }
             if (root.activeInHierarchy) root.Activate();
             return original is Component ? map[original] : root;
@@ -226,15 +183,7 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject created = (ScriptableObject)Activator.CreateInstance(type, true);
-            Magic.Call(created, "Awake");
-            Magic.Call(created, "OnEnable");
-            return created;
-        }
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
     public static class Resources
@@ -246,16 +195,6 @@ namespace UnityEngine
             foreach (Object obj in Engine.registry.Values)
             {
                 if (obj is T match && !obj.destroyed) found.Add(match);
-            }
-            return found.ToArray();
-        }
-
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            List<Object> found = new List<Object>();
-            foreach (Object obj in Engine.registry.Values)
-            {
-                if (type.IsInstanceOfType(obj) && !obj.destroyed) found.Add(obj);
             }
             return found.ToArray();
         }

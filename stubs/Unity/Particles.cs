@@ -1,22 +1,21 @@
 // Stand-in for Unity's ParticleSystem, its modules and Gradient, for running Rain Cycler without the game.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior
     {
-        StopEmittingAndClear = 0, StopEmitting = 1
+        StopEmittingAndClear = 0
     }
 
     public enum ParticleSystemSimulationSpace
     {
-        Local = 0, World = 1, Custom = 2
+        Local = 0, World = 1
     }
 
     public enum ParticleSystemShapeType
     {
-        Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10
+        Sphere = 0, Cone = 4
     }
 
     // plain data: nothing is simulated; the modules write through to the system as Unity's do
@@ -33,50 +32,29 @@ namespace UnityEngine
         private MinMaxCurve mainGravityModifier = 0f;
         private MinMaxGradient mainStartColor = Color.white;
         private ParticleSystemSimulationSpace mainSimulationSpace;
-        private bool emissionEnabled = true;
         private MinMaxCurve emissionRate = 10f;
         private Burst[] emissionBursts = new Burst[0];
-        private bool shapeEnabled = true;
         private ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
         private float shapeRadius = 1f;
         private bool colorEnabled;
         private MinMaxGradient colorGradient = Color.white;
 
         public bool isPlaying => playing;
-        public bool isStopped => !playing;
-        public int particleCount { get; private set; }
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
 
-        public void Play() => Play(true);
-
-        public void Play(bool withChildren)
+        public void Play()
         {
-            foreach (ParticleSystem system in Systems(withChildren)) system.playing = true;
+            foreach (ParticleSystem system in Systems(true)) system.playing = true;
         }
-
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
-            foreach (ParticleSystem system in Systems(withChildren))
-            {
-                system.playing = false;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) system.particleCount = 0;
-            }
+            foreach (ParticleSystem system in Systems(withChildren)) system.playing = false;
         }
 
-        public void Clear() => Clear(true);
-
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem system in Systems(withChildren)) system.particleCount = 0;
-        }
-
-        public void Emit(int count) => particleCount += count;
         private IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         internal override void OnActivated()
@@ -84,11 +62,7 @@ namespace UnityEngine
             if (mainPlayOnAwake) playing = true;
         }
 
-        internal override void OnDeactivated()
-        {
-            playing = false;
-            particleCount = 0;
-        }
+        internal override void OnDeactivated() => playing = false;
 
         public struct MinMaxCurve
         {
@@ -114,7 +88,6 @@ namespace UnityEngine
             public Color color { get; set; }
             public Gradient gradient { get; set; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         public struct Burst
@@ -154,20 +127,8 @@ namespace UnityEngine
 
             internal EmissionModule(ParticleSystem system) => this.system = system;
 
-            public bool enabled { get { return system.emissionEnabled; } set { system.emissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return system.emissionRate; } set { system.emissionRate = value; } }
-            public int burstCount { get { return system.emissionBursts.Length; } set { Array.Resize(ref system.emissionBursts, Math.Max(0, value)); } }
             public void SetBursts(Burst[] bursts) => system.emissionBursts = bursts == null ? new Burst[0] : (Burst[])bursts.Clone();
-
-            public int GetBursts(Burst[] bursts)
-            {
-                int count = Math.Min(bursts.Length, system.emissionBursts.Length);
-                Array.Copy(system.emissionBursts, bursts, count);
-                return count;
-            }
-
-            public Burst GetBurst(int index) => system.emissionBursts[index];
-            public void SetBurst(int index, Burst burst) => system.emissionBursts[index] = burst;
         }
 
         public struct ShapeModule
@@ -176,7 +137,6 @@ namespace UnityEngine
 
             internal ShapeModule(ParticleSystem system) => this.system = system;
 
-            public bool enabled { get { return system.shapeEnabled; } set { system.shapeEnabled = value; } }
             public ParticleSystemShapeType shapeType { get { return system.shapeType; } set { system.shapeType = value; } }
             public float radius { get { return system.shapeRadius; } set { system.shapeRadius = value; } }
         }
@@ -218,39 +178,16 @@ namespace UnityEngine
         }
     }
 
+    // plain data: the keys are kept, nothing evaluates them
     public class Gradient
     {
         private GradientColorKey[] colors = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         private GradientAlphaKey[] alphas = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys { get { return (GradientColorKey[])colors.Clone(); } set { colors = (GradientColorKey[])value.Clone(); } }
-        public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])alphas.Clone(); } set { alphas = (GradientAlphaKey[])value.Clone(); } }
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Blend(colors.Length, i => colors[i].time, i => colors[i].color, time);
-            c.a = Blend(alphas.Length, i => alphas[i].time, i => new Color(alphas[i].alpha, 0f, 0f), time).r;
-            return c;
-        }
-
-        // straight lines between keys, flat past the ends
-        private static Color Blend(int count, Func<int, float> timeAt, Func<int, Color> valueAt, float time)
-        {
-            if (count == 0) return Color.white;
-            if (time <= timeAt(0)) return valueAt(0);
-            for (int i = 1; i < count; i++)
-            {
-                if (time > timeAt(i)) continue;
-                float span = timeAt(i) - timeAt(i - 1);
-                return span > 0f ? Color.Lerp(valueAt(i - 1), valueAt(i), (time - timeAt(i - 1)) / span) : valueAt(i);
-            }
-            return valueAt(count - 1);
+            colors = (GradientColorKey[])colorKeys.Clone();
+            alphas = (GradientAlphaKey[])alphaKeys.Clone();
         }
     }
 }

@@ -1,12 +1,11 @@
 // Stand-in for Unity's rendering types (Canvas, Camera, Sprite, Texture2D, Shader, Material, Renderer), for running Rain Cycler without the game.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -14,7 +13,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
 
         // the top-most canvas among this one and its parents
         public Canvas rootCanvas
@@ -30,18 +28,12 @@ namespace UnityEngine
                 return top;
             }
         }
-
-        public bool isRootCanvas => ReferenceEquals(rootCanvas, this);
     }
 
     public sealed class Camera : Behaviour
     {
-        private static Camera mainCamera;
-
-        public static Camera main { get { return mainCamera ? mainCamera : null; } set { mainCamera = value; } }
-
         // a pixel camera looking along its forward axis: world x and y are screen pixels, z is the depth in front of it
-        public Vector3 WorldToScreenPoint(Vector3 position) => new Vector3(position.x, position.y, Vector3.Dot(position - transform.position, transform.forward));
+        public Vector3 WorldToScreenPoint(Vector3 position) => new Vector3(position.x, position.y, Vector3.Dot(position - transform.position, transform.rotation * Vector3.forward));
     }
 
     public sealed class Sprite : Object
@@ -49,40 +41,19 @@ namespace UnityEngine
         private Sprite() { }
 
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
-        // in pixels from the rect's bottom-left corner, as Unity reports it
-        public Vector2 pivot { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3
-    }
-
-    public enum FilterMode
-    {
-        Point = 0, Bilinear = 1, Trilinear = 2
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public enum TextureFormat
     {
-        ARGB32 = 5, RGBA32 = 4
+        RGBA32 = 4
     }
 
     public class Texture : Object
     {
         public int width { get; protected set; }
         public int height { get; protected set; }
-        public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
-        // how many times the pixels were sent with Apply
-        public uint updateCount { get; protected set; }
     }
 
     public class Texture2D : Texture
@@ -95,13 +66,8 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             pixels = new Color[width * height];
         }
-
-        public TextureFormat format { get; private set; }
-        public int mipmapCount { get; private set; }
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -109,27 +75,7 @@ namespace UnityEngine
             pixels[y * width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (pixels.Length == 0) return Color.clear;
-            return pixels[Wrap(y, height) * width + Wrap(x, width)];
-        }
-
-        private int Wrap(int value, int size)
-        {
-            if (wrapMode == TextureWrapMode.Repeat) return (value % size + size) % size;
-            return Mathf.Clamp(value, 0, size - 1);
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != pixels.Length) throw new ArgumentException("SetPixels: the array holds " + (colors?.Length ?? 0) + " colors, the texture " + pixels.Length + " pixels.");
-            Array.Copy(colors, pixels, pixels.Length);
-        }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void Apply() => Apply(true, false);
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => updateCount++;
+        public void Apply() { }
     }
 
     public sealed class Shader : Object
@@ -157,61 +103,17 @@ namespace UnityEngine
     {
         public Material(Shader shader) => this.shader = shader;
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            mainTexture = source.mainTexture;
-            color = source.color;
-            name = source.name;
-        }
-
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public class Renderer : Component
     {
-        private Material current;
-        private bool ownsMaterial;
-
-        public bool enabled { get; set; } = true;
-
-        public Material sharedMaterial
-        {
-            get { return current; }
-            set
-            {
-                current = value;
-                ownsMaterial = false;
-            }
-        }
-
-        // the first read makes the renderer its own copy of the shared material, as Unity does
-        public Material material
-        {
-            get
-            {
-                if (!ownsMaterial && current)
-                {
-                    current = new Material(current) { name = current.name + " (Instance)" };
-                    ownsMaterial = true;
-                }
-                return current;
-            }
-            set
-            {
-                current = value;
-                ownsMaterial = true;
-            }
-        }
+        public Material material { get; set; }
     }
-
-    public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer
     {
         public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
     }
 }

@@ -8,31 +8,14 @@ namespace TMPro
     public enum TextAlignmentOptions
     {
         TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        Left = 513,
-        Center = 514,
-        Right = 516,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028,
-        Midline = 4098
+        Center = 514
     }
 
     [Flags]
     public enum FontStyles
     {
         Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64,
-        Superscript = 128,
-        Subscript = 256,
-        Highlight = 512
+        Bold = 1
     }
 
     public class TMP_FontAsset : ScriptableObject { }
@@ -43,7 +26,6 @@ namespace TMPro
         public virtual string text { get; set; } = string.Empty;
         public TMP_FontAsset font { get; set; }
         public virtual Material fontSharedMaterial { get; set; }
-        public float fontSize { get; set; } = 36f;
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool enableAutoSizing { get; set; }
         public float fontSizeMin { get; set; } = 18f;
@@ -52,9 +34,4 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-
-    public class TMP_InputField : MonoBehaviour
-    {
-        public string text { get; set; } = string.Empty;
-    }
 }

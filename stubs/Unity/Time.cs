@@ -13,10 +13,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
-
-        // the frames' own clock: the host decides how long each frame lasts
-        public static float realtimeSinceStartup => (float)unscaledNow;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get { return scale; } set { scale = value < 0f ? 0f : value; } }
 
         internal static void Advance(float seconds)

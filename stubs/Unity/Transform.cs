@@ -1,10 +1,9 @@
 // Stand-in for Unity's UnityEngine.Transform, for running Rain Cycler without the game.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentRef;
         internal List<Transform> children = new List<Transform>();
@@ -17,7 +16,7 @@ namespace UnityEngine
         public Vector3 localPosition { get { return GetLocalPosition(); } set { SetLocalPosition(value); } }
         public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; } }
         public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; } }
-        public Vector3 localEulerAngles { get { return localRotationValue.eulerAngles; } set { localRotationValue = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { set { localRotationValue = Quaternion.Euler(value); } }
 
         // world = the parents' transforms composed with the local one
         public Vector3 position
@@ -32,13 +31,8 @@ namespace UnityEngine
             set { localRotationValue = parentRef is null ? value : Quaternion.Inverse(parentRef.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
         // like Unity's, exact only without rotated non-uniform scale up the hierarchy
         public Vector3 lossyScale => parentRef is null ? localScaleValue : Vector3.Scale(parentRef.lossyScale, localScaleValue);
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -52,25 +46,12 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotationValue) * (local - localPosition), localScaleValue);
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
         private static Vector3 Divide(Vector3 a, Vector3 b) => new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
 
         public Transform parent { get { return parentRef; } set { SetParent(value, true); } }
 
-        public Transform root
-        {
-            get
-            {
-                Transform top = this;
-                while (top.parentRef is object) top = top.parentRef;
-                return top;
-            }
-        }
-
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -139,29 +120,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        // a path of child names separated by '/'
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in current.children)
-                {
-                    if (child.name == part)
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-                if (next is null) return null;
-                current = next;
-            }
-            return current;
-        }
-
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         internal override void ResetCopy(GameObject newOwner)
         {
