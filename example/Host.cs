@@ -146,7 +146,6 @@ namespace RainCycler.Example
         private UnlockableDef Unlockable(string name)
         {
             UnlockableDef def = Def<UnlockableDef>(name);
-            def.cachedName = name;
             unlockables[name] = def;
             return def;
         }

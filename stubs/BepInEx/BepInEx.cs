@@ -54,15 +54,13 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
+        public BepInPlugin Metadata { get; }
+        public BaseUnityPlugin Instance { get; }
 
-        public PluginInfo(BepInPlugin metadata, BaseUnityPlugin instance, string location)
+        public PluginInfo(BepInPlugin metadata, BaseUnityPlugin instance)
         {
             Metadata = metadata;
             Instance = instance;
-            Location = location;
         }
     }
 
@@ -71,7 +69,7 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             BepInPlugin metadata = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
-            Info = new PluginInfo(metadata, this, GetType().Assembly.Location);
+            Info = new PluginInfo(metadata, this);
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
         }
@@ -94,13 +92,8 @@ namespace BepInEx.Logging
 {
     public enum LogLevel
     {
-        None = 0,
-        Fatal = 1,
-        Error = 2,
         Warning = 4,
-        Message = 8,
-        Info = 16,
-        Debug = 32
+        Info = 16
     }
 
     // writes each line to the console as BepInEx's console does
@@ -115,11 +108,7 @@ namespace BepInEx.Logging
             Console.WriteLine("[" + level.ToString().PadRight(7) + ":" + SourceName.PadLeft(10) + "] " + data);
         }
 
-        public void LogFatal(object data) { Log(LogLevel.Fatal, data); }
-        public void LogError(object data) { Log(LogLevel.Error, data); }
         public void LogWarning(object data) { Log(LogLevel.Warning, data); }
-        public void LogMessage(object data) { Log(LogLevel.Message, data); }
         public void LogInfo(object data) { Log(LogLevel.Info, data); }
-        public void LogDebug(object data) { Log(LogLevel.Debug, data); }
     }
 }

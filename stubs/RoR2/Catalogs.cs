@@ -16,25 +16,21 @@ namespace RoR2
     public class ItemDef : ScriptableObject
     {
         public ItemIndex itemIndex = ItemIndex.None;
-        public string nameToken;
     }
 
     public class BuffDef : ScriptableObject
     {
         public BuffIndex buffIndex = BuffIndex.None;
         public bool canStack;
-        public bool isDebuff;
     }
 
     public class EquipmentDef : ScriptableObject
     {
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
-        public string nameToken;
     }
 
     public class UnlockableDef : ScriptableObject
     {
-        public string cachedName;
     }
 
     public static class ItemCatalog
@@ -122,11 +118,6 @@ namespace RoR2
         {
             int index = bodyNames.IndexOf(bodyName);
             return index < 0 ? BodyIndex.None : (BodyIndex)index;
-        }
-
-        public static string GetBodyName(BodyIndex bodyIndex)
-        {
-            return bodyIndex >= 0 && (int)bodyIndex < bodyNames.Count ? bodyNames[(int)bodyIndex] : null;
         }
     }
 

@@ -41,8 +41,6 @@ namespace RoR2
     {
         private static readonly List<LocalUser> localUsersList = new List<LocalUser>();
 
-        public static IReadOnlyList<LocalUser> readOnlyLocalUsersList { get { return localUsersList; } }
-
         public static LocalUser GetFirstLocalUser() { return localUsersList.Count > 0 ? localUsersList[0] : null; }
 
         public static void AddUser(LocalUser user) { localUsersList.Add(user); }
@@ -99,7 +97,6 @@ namespace RoR2
     public class EffectData
     {
         public Vector3 origin;
-        public Quaternion rotation = Quaternion.identity;
         public float scale = 1f;
     }
 

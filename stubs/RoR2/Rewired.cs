@@ -14,13 +14,11 @@ namespace Rewired
 
     public class ActionElementMap
     {
-        public ActionElementMap(string actionName, string elementIdentifierName)
+        public ActionElementMap(string elementIdentifierName)
         {
-            this.actionName = actionName;
             this.elementIdentifierName = elementIdentifierName;
         }
 
-        public string actionName { get; }
         public string elementIdentifierName { get; }
     }
 
@@ -55,7 +53,7 @@ namespace Rewired
                 public ActionElementMap GetFirstElementMapWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps)
                 {
                     if (controllerType != ControllerType.Keyboard || !player.keyboard.TryGetValue(actionName, out KeyCode key)) return null;
-                    return new ActionElementMap(actionName, key.ToString());
+                    return new ActionElementMap(key.ToString());
                 }
             }
         }

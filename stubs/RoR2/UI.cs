@@ -31,7 +31,6 @@ namespace RoR2.UI
             for (int i = 0; i < skillIcons.Length; i++)
             {
                 if (!skillIcons[i]) continue;
-                skillIcons[i].targetSkillSlot = (SkillSlot)i;
                 skillIcons[i].targetSkill = locator ? locator.GetSkill((SkillSlot)i) : null;
             }
         }
@@ -39,7 +38,6 @@ namespace RoR2.UI
 
     public class SkillIcon : MonoBehaviour
     {
-        public SkillSlot targetSkillSlot;
         public GenericSkill targetSkill;
         public Image iconImage;
         public TooltipProvider tooltipProvider;
@@ -80,6 +78,5 @@ namespace RoR2.UI
 
     public class InputBindingDisplayController : MonoBehaviour
     {
-        public string actionName;
     }
 }

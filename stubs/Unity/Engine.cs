@@ -20,9 +20,6 @@ namespace UnityEngine
 
         public static IReadOnlyList<GameObject> Roots => roots;
 
-        // raised for every exception thrown by a script callback or coroutine (the engine logs it and goes on)
-        public static event Action<Exception> CallbackFailed;
-
         public static void RunFrame(float seconds)
         {
             Time.Advance(seconds);
@@ -76,7 +73,6 @@ namespace UnityEngine
         internal static void Report(Exception e)
         {
             Debug.LogException(e);
-            CallbackFailed?.Invoke(e);
         }
     }
 
