@@ -213,7 +213,7 @@ namespace RainCycler.Example
             LayerMask.layerNames[10] = "Ragdoll";
             User = new LocalUser { inputPlayer = new Rewired.Player(), userProfile = new UserProfile() };
             LocalUserManager.AddUser(User);
-            GameObject eventSystem = new GameObject("EventSystem", typeof(EventSystem));
+            new GameObject("EventSystem", typeof(EventSystem));
             ChatBox = new GameObject("ChatBox", typeof(RectTransform), typeof(InputField)).GetComponent<InputField>();
         }
 
@@ -239,8 +239,7 @@ namespace RainCycler.Example
         {
             if (!Master) NewRun();
             if (Master.bodyInstanceObject) Object.Destroy(Master.bodyInstanceObject);
-            CharacterBody body = BuildBody(Master, true);
-            return body;
+            return BuildBody(Master, true);
         }
 
         // a body of the survivor for a master of its own, eg "GummyCloneMaster" for a Goobo Jr. clone
