@@ -21,7 +21,7 @@ namespace RainCycler.Tests
             Assert.True(Play.Said(host, "[chat] <color=#ffd24d>Plasma Bolt</color>"));
             Assert.True(Play.Said(host, "[sound] Play_UI_menuHover on MageBody(Clone)"));
             Assert.True(Play.HasBuff(host, "NanoBug"));
-            Assert.True(host.Body.transform.position.y > 0f);
+            Assert.Equal(0f, host.Body.transform.position.y);
         }
 
         [Fact]

@@ -302,7 +302,7 @@ namespace RainCycler
             if (passiveRow) Fx.Crit(body.gameObject);
             else Fx.Engi(body.gameObject);
             if (passiveRow) Ragdoll.FakeDeath(body, 1.5f);
-            else NanoFlash(body, true);
+            else NanoFlash(body, false);
             if (!passiveRow && HeresyDef(body, skill)) { CommitHeresy(body, skill, def, peaceful); return; }
             skill.SetBaseSkill(def);
             // Remember the chosen variant per character and slot so it is applied again on spawn.
