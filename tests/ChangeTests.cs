@@ -120,6 +120,16 @@ namespace RainCycler.Tests
             Play.Pick(host, "E", 1);
             Assert.Equal(0, skins.currentSkinIndex);
             Assert.Equal(("Jump", 1f, 0f), (animator.lastState, animator.speed, animator.lastNormalizedTime));
+
+            host.Run("wait 0.5");
+            host.Run("config UI ReverseJumpAnimation true");
+            for (int i = 0; i < 2; i++)     // two changes within one jump
+            {
+                host.Run("key E");
+                Play.Pick(host, "E", 1);
+            }
+            host.Run("wait 0.5");
+            Assert.Equal(("Idle", 1f), (animator.lastState, animator.speed));
         }
 
         [Fact]

@@ -18,6 +18,9 @@ namespace RainCycler {
         private static Material particleMaterial;
         private static bool particlesBroken;
 
+        // the speed from before the first of overlapping jumps, so a later one doesn't keep the reversed one
+        private static readonly Dictionary<Animator, float> jumpSpeeds = new Dictionary<Animator, float>();
+
         private static void LoadEvents() {
             if (events != null) {
                 return;
@@ -242,13 +245,17 @@ namespace RainCycler {
             if (layer < 0) {
                 layer = 0;
             }
-            float oldSpeed = animator.speed;
+            float oldSpeed;
+            if (!jumpSpeeds.TryGetValue(animator, out oldSpeed)) {
+                jumpSpeeds[animator] = oldSpeed = animator.speed;
+            }
             try {
                 animator.speed = reverse ? -1f : 1f;
                 animator.Play("Jump", layer, reverse ? 0.9f : 0f);
             } catch (System.Exception) {
             }
             yield return new WaitForSeconds(0.35f);
+            jumpSpeeds.Remove(animator);
             if (!animator) {
                 yield break;
             }
