@@ -17,19 +17,19 @@ namespace RainCycler
     // Applies the chosen skills to local players.
     internal static class Swapper
     {
-        private const System.Reflection.BindingFlags BF =
-            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+        private const BindingFlags Declared =
+            BindingFlags.Instance | BindingFlags.Public |
+            BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         public static float FlashUntil;
 
         // ================= Helpers =================
 
-        private const System.Reflection.BindingFlags Any =
-            System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic |
-            System.Reflection.BindingFlags.Instance;
+        private const BindingFlags Any =
+            BindingFlags.Public | BindingFlags.NonPublic |
+            BindingFlags.Instance;
 
-        private static CharacterBody hsBody;
+        private static CharacterBody heresyBody;
         private static object priority;
         private static int wakeStacks;
         private static bool allBuffsLogged;
@@ -46,9 +46,9 @@ namespace RainCycler
             {
                 for (Type t = o.GetType(); t != null; t = t.BaseType)
                 {
-                    FieldInfo f = t.GetField(name, BF);
+                    FieldInfo f = t.GetField(name, Declared);
                     if (f != null) return (T)Convert.ChangeType(f.GetValue(o), typeof(T));
-                    PropertyInfo p = t.GetProperty(name, BF);
+                    PropertyInfo p = t.GetProperty(name, Declared);
                     if (p != null && p.CanRead) return (T)Convert.ChangeType(p.GetValue(o, null), typeof(T));
                 }
             }
@@ -70,9 +70,9 @@ namespace RainCycler
             {
                 for (Type t = o.GetType(); t != null; t = t.BaseType)
                 {
-                    FieldInfo f = t.GetField(name, BF);
+                    FieldInfo f = t.GetField(name, Declared);
                     if (f != null) { f.SetValue(o, Coerce(value, f.FieldType)); return true; }
-                    PropertyInfo p = t.GetProperty(name, BF);
+                    PropertyInfo p = t.GetProperty(name, Declared);
                     if (p != null && p.CanWrite) { p.SetValue(o, Coerce(value, p.PropertyType), null); return true; }
                 }
             }
@@ -87,7 +87,7 @@ namespace RainCycler
         {
             for (Type t = type; t != null; t = t.BaseType)
             {
-                foreach (MethodInfo m in t.GetMethods(BF))
+                foreach (MethodInfo m in t.GetMethods(Declared))
                 {
                     if (m.Name != name) continue;
                     ParameterInfo[] ps = m.GetParameters();
@@ -169,7 +169,7 @@ namespace RainCycler
             return v.unlockableDef == null || (user.userProfile != null && user.userProfile.HasUnlockable(v.unlockableDef));
         }
 
-        private static long Key(CharacterBody body, int slot) { return ((long)(int)body.bodyIndex << 8) | (uint)slot; }
+        private static long Key(CharacterBody body, int slot) { return ((long)body.bodyIndex << 8) | (uint)slot; }
 
         public static void Say(string text, string color = "#ffd24d")
         {
@@ -222,8 +222,8 @@ namespace RainCycler
         private static void ApplyPostSwapCooldown(GenericSkill s, SkillDef def)
         {
             Call(s, "RecalculateValues");
-            float longReal = Get(s, "finalRechargeInterval", def ? def.baseRechargeInterval : 0f);
-            if (longReal >= 0.5f) { Set(s, "stock", 0); Set(s, "rechargeStopwatch", 0f); return; }
+            float interval = Get(s, "finalRechargeInterval", def ? def.baseRechargeInterval : 0f);
+            if (interval >= 0.5f) { Set(s, "stock", 0); Set(s, "rechargeStopwatch", 0f); return; }
             lockUntil[s] = Time.time + 1f;
         }
 
@@ -256,8 +256,7 @@ namespace RainCycler
             foreach (KeyValuePair<GenericSkill, SkillDef> kv in pending)
             {
                 GenericSkill s = kv.Key;
-                float dummy;
-                if (!s || s.gameObject != body.gameObject || s.skillDef == kv.Value || IsPeaceful() || !OnCooldown(s, out dummy))
+                if (!s || s.gameObject != body.gameObject || s.skillDef == kv.Value || IsPeaceful() || !OnCooldown(s, out _))
                 {
                     if (drop == null) drop = new List<GenericSkill>();
                     drop.Add(s);
@@ -456,21 +455,21 @@ namespace RainCycler
         public static void ResetRun()
         {
             kept.Clear();
-            hs.Clear();
+            heresySlots.Clear();
             lockUntil.Clear();
             pending.Clear();
             lastPassiveChange = -100000f;
-            hsBody = null;
+            heresyBody = null;
             wakeStacks = 0;
             ItemCountFix.Clear();
         }
 
         private static void EnsureBody(CharacterBody body)
         {
-            if ((object)hsBody == (object)body) return;
-            hs.Clear();
+            if ((object)heresyBody == (object)body) return;
+            heresySlots.Clear();
             wakeStacks = 0;
-            hsBody = body;
+            heresyBody = body;
             ItemCountFix.Clear();
         }
 
@@ -512,8 +511,8 @@ namespace RainCycler
         {
             if (!body || !skill || IsHeretic(body)) return null;
             EnsureBody(body);
-            HSlot h;
-            if (hs.TryGetValue(skill, out h)) return h.HeresyDef;
+            HeresySlot h;
+            if (heresySlots.TryGetValue(skill, out h)) return h.HeresyDef;
             string item = HeresyItemName(body, skill);
             if (item == null || ItemCount(body, item) <= 0) return null;
             SkillDef def = skill.skillDef;
@@ -521,14 +520,14 @@ namespace RainCycler
         }
 
         // Returns the tracked state of a slot, creating it on first use.
-        private static HSlot GetSlot(CharacterBody body, GenericSkill skill, SkillDef heresyDef)
+        private static HeresySlot GetSlot(CharacterBody body, GenericSkill skill, SkillDef heresyDef)
         {
             EnsureBody(body);
-            HSlot h;
-            if (hs.TryGetValue(skill, out h)) return h;
-            h = new HSlot { Skill = skill, Item = HeresyItemName(body, skill), HeresyDef = heresyDef,
+            HeresySlot h;
+            if (heresySlots.TryGetValue(skill, out h)) return h;
+            h = new HeresySlot { Skill = skill, Item = HeresyItemName(body, skill), HeresyDef = heresyDef,
                 MaxStock = Get(skill, "maxStock", 1), Interval = Get(skill, "finalRechargeInterval", 0f) };
-            hs[skill] = h;
+            heresySlots[skill] = h;
             return h;
         }
 
@@ -548,7 +547,7 @@ namespace RainCycler
             return priority;
         }
 
-        private static void SetOwner(HSlot h, SkillDef def)
+        private static void SetOwner(HeresySlot h, SkillDef def)
         {
             if (!h.Skill) return;
             object p = Priority(h.Skill);
@@ -559,7 +558,7 @@ namespace RainCycler
         }
 
         // Removes the Heresy skill overrides set by other sources, keeping ours.
-        private static void StripNative(HSlot h)
+        private static void StripNative(HeresySlot h)
         {
             try
             {
@@ -567,7 +566,7 @@ namespace RainCycler
                 foreach (FieldInfo f in typeof(GenericSkill).GetFields(Any))
                 {
                     string n = f.Name.ToLowerInvariant();
-                    if (n.Contains("override") && typeof(System.Collections.IEnumerable).IsAssignableFrom(f.FieldType))
+                    if (n.Contains("override") && typeof(IEnumerable).IsAssignableFrom(f.FieldType))
                     { listField = f; break; }
                 }
                 if (listField == null)
@@ -576,7 +575,7 @@ namespace RainCycler
                     return;
                 }
                 // Collect first so the list isn't modified while enumerating.
-                System.Collections.IEnumerable en = listField.GetValue(h.Skill) as System.Collections.IEnumerable;
+                IEnumerable en = listField.GetValue(h.Skill) as IEnumerable;
                 if (en == null) return;
                 List<object> items = new List<object>();
                 foreach (object o in en) items.Add(o);
@@ -595,7 +594,7 @@ namespace RainCycler
 
         private static void CommitHeresy(CharacterBody body, GenericSkill skill, SkillDef def, bool peaceful)
         {
-            HSlot h = GetSlot(body, skill, HeresyDef(body, skill));
+            HeresySlot h = GetSlot(body, skill, HeresyDef(body, skill));
             RainCyclerPlugin.Log.LogInfo("Heresy slot " + NameOf(h.HeresyDef) + " -> " + NameOf(def)
                 + " (cleansed=" + h.Cleansed + ", away=" + (h.AwayDef != null) + ")");
             if (def == h.HeresyDef)
@@ -654,7 +653,7 @@ namespace RainCycler
         // After the Heresy item is gone, a single-charge slot recharges once at double
         // interval before returning to its normal pace.
 
-        private sealed class HSlot
+        private sealed class HeresySlot
         {
             public GenericSkill Skill;
             public string Item;
@@ -679,7 +678,7 @@ namespace RainCycler
             public float Interval;
         }
 
-        private static readonly Dictionary<GenericSkill, HSlot> hs = new Dictionary<GenericSkill, HSlot>();
+        private static readonly Dictionary<GenericSkill, HeresySlot> heresySlots = new Dictionary<GenericSkill, HeresySlot>();
         private static readonly Dictionary<long, Kept> kept = new Dictionary<long, Kept>();
         private static readonly Dictionary<string, object> buffCache = new Dictionary<string, object>();
         private static readonly HashSet<string> buffMissing = new HashSet<string>();
@@ -707,7 +706,7 @@ namespace RainCycler
                 // Locate once by the buff-index parameter type; the fast HasBuff(BuffIndex) overload.
                 if (hasBuffMethod == null)
                 {
-                    foreach (MethodInfo m in typeof(CharacterBody).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                    foreach (MethodInfo m in typeof(CharacterBody).GetMethods(BindingFlags.Instance | BindingFlags.Public))
                     {
                         ParameterInfo[] ps = m.GetParameters();
                         if (m.Name == "HasBuff" && ps.Length == 1 && ps[0].ParameterType == index.GetType())
@@ -819,7 +818,7 @@ namespace RainCycler
             PlayEffect(body, false);
         }
 
-        private static void ClearAwayDebuffs(CharacterBody body, HSlot h)
+        private static void ClearAwayDebuffs(CharacterBody body, HeresySlot h)
         {
             if (h.WakeOn) { h.WakeOn = false; RemoveWake(body); }
             if (h.TransferOn) { h.TransferOn = false; RemoveNamed(body, "TransferDebuffOnHit"); }
@@ -830,7 +829,7 @@ namespace RainCycler
         {
             ItemCountFix.Target = body.inventory;
             ItemCountFix.Items.Clear();
-            foreach (HSlot h in hs.Values)
+            foreach (HeresySlot h in heresySlots.Values)
             {
                 if (!h.Cleansed || h.AwayDef != null || h.Item == null) continue;
                 ItemIndex idx = ItemCatalog.FindItemIndex(h.Item);
@@ -839,7 +838,7 @@ namespace RainCycler
             }
         }
 
-        private static void BecomeCleansed(CharacterBody body, HSlot h)
+        private static void BecomeCleansed(CharacterBody body, HeresySlot h)
         {
             h.Cleansed = true;
             ClearAwayDebuffs(body, h);
@@ -864,8 +863,8 @@ namespace RainCycler
         {
             if (pending.Count > 0) ProcessPending(body);
             EnsureBody(body);
-            if (hs.Count == 0) return;
-            foreach (HSlot h in hs.Values)
+            if (heresySlots.Count == 0) return;
+            foreach (HeresySlot h in heresySlots.Values)
             {
                 if (!h.Skill) continue;
                 if (h.AwayDef != null)
@@ -917,8 +916,8 @@ namespace RainCycler
                 // The Heresy item count is the single source of truth, no matter which
                 // combination of items and artifact are driving it.
                 int count = ItemCount(body, item);
-                HSlot h;
-                hs.TryGetValue(s, out h);
+                HeresySlot h;
+                heresySlots.TryGetValue(s, out h);
                 if (count > 0)
                 {
                     if (h != null && h.Cleansed)
@@ -928,7 +927,7 @@ namespace RainCycler
                         if (h.AwayDef == null)
                         {
                             SetOwner(h, null);
-                            hs.Remove(s);
+                            heresySlots.Remove(s);
                         }
                         RefreshFix(body);
                         continue;
