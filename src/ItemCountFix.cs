@@ -56,8 +56,7 @@ namespace RainCycler
             if (Bypass || __result > 0 || Items.Count == 0 || __instance != Target) return;
             if (__args == null || __args.Length == 0) return;
             int id = -1;
-            object first = __args[0];
-            if (first is ItemIndex index) id = (int)index;
+            if (__args[0] is ItemIndex index) id = (int)index;
             else if (__args[0] is ItemDef def && def) id = (int)def.itemIndex;
             else return;
             if (id < 0 || !Items.Contains(id)) return;

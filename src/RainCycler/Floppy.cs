@@ -85,8 +85,8 @@ namespace RainCycler {
             bones.Remove(body);
         }
 
-        private static Transform TryFindRoot(GameObject prefab) {
-            var locator = prefab.GetComponentInChildren<ChildLocator>();
+        private static Transform TryFindRoot(GameObject model) {
+            var locator = model.GetComponentInChildren<ChildLocator>();
             if (locator) {
                 Transform t = locator.FindChild("Base");
                 if (t) {
@@ -101,7 +101,7 @@ namespace RainCycler {
                     return t;
                 }
             }
-            var mesh = prefab.GetComponentInChildren<SkinnedMeshRenderer>();
+            var mesh = model.GetComponentInChildren<SkinnedMeshRenderer>();
             return mesh ? mesh.rootBone : null;
         }
 
