@@ -41,7 +41,9 @@ namespace RainCycler.Example
             Console.SetOut(recorder);
             // a host before this one in the same process leaves its objects and its plug-in's patches
             Engine.Reset();
-            new Harmony("raincycler.host").UnpatchAll("local.cyvenor");
+            // by owner: Harmony finds a patch's method by module id, which every copy of the plug-in shares
+            Harmony harmony = new Harmony("raincycler.host");
+            foreach (MethodBase original in Harmony.GetAllPatchedMethods()) harmony.Unpatch(original, HarmonyPatchType.All, "local.cyvenor");
             Chainloader.PluginInfos.Clear();
             LocalUserManager.ClearUsers();
             NetworkServer.active = true;
